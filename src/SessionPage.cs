@@ -338,6 +338,7 @@ namespace sessionpage
             RemoteAsyncDelegate RemoteDel = new RemoteAsyncDelegate(serverTime.SetData);
             IAsyncResult RemAr = RemoteDel.BeginInvoke(SessionID, name, val,
               RemoteCallback, null);
+            RemoteDel.EndInvoke(RemAr);
         }
 
         /// <summary>
@@ -351,8 +352,8 @@ namespace sessionpage
                 {                    
                     IRemotingSessionHandler serverTime = (IRemotingSessionHandler)Activator.GetObject(typeof(IRemotingSessionHandler),
                            "tcp://localhost:1967/TcpSession");
-                    // A read is a synchronous round trip to the service, and it can return a value
-                    // before an earlier asynchronous SetData from the same request has arrived.
+                    // A read is a synchronous round trip to the service, and each write before it
+                    // has completed there.
                     return serverTime.GetData(SessionID, index);
                 }
                 catch (Exception ex)
@@ -368,11 +369,12 @@ namespace sessionpage
                        "tcp://localhost:1967/TcpSession");
                 AsyncCallback RemoteCallback = new AsyncCallback(OurRemoteAsyncCallBack);
 
-                // The write is asynchronous, so it returns before the service has stored the
-                // value, and failures are not reported to the caller.
+                // The write waits for the service through EndInvoke, so a later read sees the
+                // value, and a failure reaches the caller.
                 RemoteAsyncDelegate RemoteDel = new RemoteAsyncDelegate(serverTime.SetData);
                 IAsyncResult RemAr = RemoteDel.BeginInvoke(SessionID, index, value,
                   RemoteCallback, null);
+                RemoteDel.EndInvoke(RemAr);
             }
         }
 
@@ -386,6 +388,7 @@ namespace sessionpage
             RemoteAsyncRemove RemoteDel = new RemoteAsyncRemove(serverTime.Remove);
             IAsyncResult RemAr = RemoteDel.BeginInvoke(SessionID, name,
               RemoteCallback, null);
+            RemoteDel.EndInvoke(RemAr);
         }
 
         public void RemoveAll()
@@ -398,6 +401,7 @@ namespace sessionpage
             RemoteAsyncRemoveAll RemoteDel = new RemoteAsyncRemoveAll(serverTime.RemoveAll);
             IAsyncResult RemAr = RemoteDel.BeginInvoke(SessionID,
               RemoteCallback, null);
+            RemoteDel.EndInvoke(RemAr);
         }
 
         /// <summary>
