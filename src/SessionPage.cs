@@ -28,9 +28,10 @@ namespace sessionpage
         {
             get 
             {
-               // The check and the store are not locked, so two first requests can each create an
-               // instance; the later store wins.
-               if (HttpContext.Current.Application["RemotingSession"] == null)
+               // The check and the store run under one lock, so only the first request creates
+               // the instance.
+               lock (HttpContext.Current.Application)
+                    if (HttpContext.Current.Application["RemotingSession"] == null)
                         HttpContext.Current.Application["RemotingSession"] = new RemotingSession();
                 return (RemotingSession)HttpContext.Current.Application["RemotingSession"];
             }
@@ -47,8 +48,9 @@ namespace sessionpage
             {
                 // Same lazily created, application-wide instance as RemotingPage, keyed
                 // "MMFSession".
-                if (HttpContext.Current.Application["MMFSession"] == null)
-                    HttpContext.Current.Application["MMFSession"] = new MMFSession();
+                lock (HttpContext.Current.Application)
+                    if (HttpContext.Current.Application["MMFSession"] == null)
+                        HttpContext.Current.Application["MMFSession"] = new MMFSession();
                 return (MMFSession)HttpContext.Current.Application["MMFSession"];
             }
         }        
