@@ -7,6 +7,7 @@
         case "add": Session.Add(name, value); break;
         case "remove": Session.Remove(name); break;
         case "removeall": Session.RemoveAll(); break;
+        case "clear": Session.Clear(); break;
     }
     if (Request["read"] != null)
         Response.Write(Session[Request["read"]]);

@@ -139,7 +139,7 @@ namespace sessionpage
             oKdSession.Remove(SessionID, name);              
         }
 
-        public void RemoveAll()
+        public virtual void RemoveAll()
         {
             oKdSession.RemoveAll(SessionID);
         }
@@ -172,6 +172,7 @@ namespace sessionpage
         public void Clear()
         {
             HttpContext.Current.Session.Clear();
+            RemoveAll();
         }
         
         public void CopyTo(Array array, int index)
@@ -327,8 +328,9 @@ namespace sessionpage
         }
         
         /// <summary>
-        /// Add, Remove and RemoveAll hide the base members instead of overriding them, so these
-        /// remote versions run only when the call is made through a RemotingSession reference.
+        /// Add and Remove hide the base members instead of overriding them, so these remote
+        /// versions run only when the call is made through a RemotingSession reference; RemoveAll
+        /// overrides, so Clear empties the service too.
         /// </summary>
         public void Add(string name, object val)
         {
@@ -393,7 +395,7 @@ namespace sessionpage
             RemoteDel.EndInvoke(RemAr);
         }
 
-        public void RemoveAll()
+        public override void RemoveAll()
         {
             IRemotingSessionHandler serverTime = (IRemotingSessionHandler)
                       Activator.GetObject(typeof(IRemotingSessionHandler),
