@@ -73,14 +73,14 @@ namespace sessionpage
             // The local store is written first, so the value can be read back at once even if the
             // remote call later fails or has not run yet.
             oKdSession.SetData(SessionID, name, val);
-            IRemotingSessionHandler serverTime = (IRemotingSessionHandler)
+            IRemotingSessionHandler sessionHandler = (IRemotingSessionHandler)
                        Activator.GetObject(typeof(IRemotingSessionHandler),
                        "tcp://localhost:1967/TcpSession");
             AsyncCallback RemoteCallback = new AsyncCallback(OurRemoteAsyncCallBack);
 
             // ReflectChanges runs through BeginInvoke, so the page does not wait for the service,
             // and the empty callback ignores the call's outcome.
-            RemoteAsyncDelegate RemoteDel = new RemoteAsyncDelegate(serverTime.ReflectChanges);
+            RemoteAsyncDelegate RemoteDel = new RemoteAsyncDelegate(sessionHandler.ReflectChanges);
             IAsyncResult RemAr = RemoteDel.BeginInvoke(SessionID, name, val,
               RemoteCallback, null);
         }
@@ -120,12 +120,12 @@ namespace sessionpage
             {
                 oKdSession.SetData(SessionID, index, value);
               
-            IRemotingSessionHandler serverTime = (IRemotingSessionHandler)
+            IRemotingSessionHandler sessionHandler = (IRemotingSessionHandler)
                        Activator.GetObject(typeof(IRemotingSessionHandler),
                        "tcp://localhost:1967/TcpSession");
             AsyncCallback RemoteCallback = new AsyncCallback(OurRemoteAsyncCallBack);
 
-            RemoteAsyncDelegate RemoteDel = new RemoteAsyncDelegate(serverTime.ReflectChanges);
+            RemoteAsyncDelegate RemoteDel = new RemoteAsyncDelegate(sessionHandler.ReflectChanges);
             IAsyncResult RemAr = RemoteDel.BeginInvoke(SessionID, index, value,
               RemoteCallback, null);
             }
@@ -334,12 +334,12 @@ namespace sessionpage
         /// </summary>
         public void Add(string name, object val)
         {
-            IRemotingSessionHandler serverTime = (IRemotingSessionHandler)
+            IRemotingSessionHandler sessionHandler = (IRemotingSessionHandler)
                        Activator.GetObject(typeof(IRemotingSessionHandler),
                        "tcp://localhost:1967/TcpSession");
             AsyncCallback RemoteCallback = new AsyncCallback(OurRemoteAsyncCallBack);
 
-            RemoteAsyncDelegate RemoteDel = new RemoteAsyncDelegate(serverTime.SetData);
+            RemoteAsyncDelegate RemoteDel = new RemoteAsyncDelegate(sessionHandler.SetData);
             IAsyncResult RemAr = RemoteDel.BeginInvoke(SessionID, name, val,
               RemoteCallback, null);
             RemoteDel.EndInvoke(RemAr);
@@ -354,11 +354,11 @@ namespace sessionpage
             {
                 try
                 {                    
-                    IRemotingSessionHandler serverTime = (IRemotingSessionHandler)Activator.GetObject(typeof(IRemotingSessionHandler),
+                    IRemotingSessionHandler sessionHandler = (IRemotingSessionHandler)Activator.GetObject(typeof(IRemotingSessionHandler),
                            "tcp://localhost:1967/TcpSession");
                     // A read is a synchronous round trip to the service, and each write before it
                     // has completed there.
-                    return serverTime.GetData(SessionID, index);
+                    return sessionHandler.GetData(SessionID, index);
                 }
                 catch (Exception ex)
                 {
@@ -368,14 +368,14 @@ namespace sessionpage
             }
             set
             {
-                IRemotingSessionHandler serverTime = (IRemotingSessionHandler)
+                IRemotingSessionHandler sessionHandler = (IRemotingSessionHandler)
                        Activator.GetObject(typeof(IRemotingSessionHandler),
                        "tcp://localhost:1967/TcpSession");
                 AsyncCallback RemoteCallback = new AsyncCallback(OurRemoteAsyncCallBack);
 
                 // The write waits for the service through EndInvoke, so a later read sees the
                 // value, and a failure reaches the caller.
-                RemoteAsyncDelegate RemoteDel = new RemoteAsyncDelegate(serverTime.SetData);
+                RemoteAsyncDelegate RemoteDel = new RemoteAsyncDelegate(sessionHandler.SetData);
                 IAsyncResult RemAr = RemoteDel.BeginInvoke(SessionID, index, value,
                   RemoteCallback, null);
                 RemoteDel.EndInvoke(RemAr);
@@ -384,12 +384,12 @@ namespace sessionpage
 
         public void Remove(string name)
         {
-            IRemotingSessionHandler serverTime = (IRemotingSessionHandler)
+            IRemotingSessionHandler sessionHandler = (IRemotingSessionHandler)
                       Activator.GetObject(typeof(IRemotingSessionHandler),
                       "tcp://localhost:1967/TcpSession");
             AsyncCallback RemoteCallback = new AsyncCallback(OurRemoteAsyncCallBack);
 
-            RemoteAsyncRemove RemoteDel = new RemoteAsyncRemove(serverTime.Remove);
+            RemoteAsyncRemove RemoteDel = new RemoteAsyncRemove(sessionHandler.Remove);
             IAsyncResult RemAr = RemoteDel.BeginInvoke(SessionID, name,
               RemoteCallback, null);
             RemoteDel.EndInvoke(RemAr);
@@ -397,12 +397,12 @@ namespace sessionpage
 
         public override void RemoveAll()
         {
-            IRemotingSessionHandler serverTime = (IRemotingSessionHandler)
+            IRemotingSessionHandler sessionHandler = (IRemotingSessionHandler)
                       Activator.GetObject(typeof(IRemotingSessionHandler),
                       "tcp://localhost:1967/TcpSession");
             AsyncCallback RemoteCallback = new AsyncCallback(OurRemoteAsyncCallBack);
 
-            RemoteAsyncRemoveAll RemoteDel = new RemoteAsyncRemoveAll(serverTime.RemoveAll);
+            RemoteAsyncRemoveAll RemoteDel = new RemoteAsyncRemoveAll(sessionHandler.RemoveAll);
             IAsyncResult RemAr = RemoteDel.BeginInvoke(SessionID,
               RemoteCallback, null);
             RemoteDel.EndInvoke(RemAr);
