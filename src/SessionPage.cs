@@ -81,7 +81,7 @@ namespace sessionpage
             // ReflectChanges runs through BeginInvoke, so the page does not wait for the service,
             // and the empty callback ignores the call's outcome.
             RemoteAsyncDelegate RemoteDel = new RemoteAsyncDelegate(sessionHandler.ReflectChanges);
-            IAsyncResult RemAr = RemoteDel.BeginInvoke(SessionID, name, val,
+            RemoteDel.BeginInvoke(SessionID, name, val,
               RemoteCallback, null);
         }
        
@@ -112,7 +112,6 @@ namespace sessionpage
                 }
                 catch (Exception ex)
                 {
-                    string x = ex.Message;
                     throw ex;
                 }
             }
@@ -126,7 +125,7 @@ namespace sessionpage
             AsyncCallback RemoteCallback = new AsyncCallback(OurRemoteAsyncCallBack);
 
             RemoteAsyncDelegate RemoteDel = new RemoteAsyncDelegate(sessionHandler.ReflectChanges);
-            IAsyncResult RemAr = RemoteDel.BeginInvoke(SessionID, index, value,
+            RemoteDel.BeginInvoke(SessionID, index, value,
               RemoteCallback, null);
             }
         }
@@ -362,7 +361,6 @@ namespace sessionpage
                 }
                 catch (Exception ex)
                 {
-                    string x = ex.Message;
                     throw ex;
                 }
             }
